@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace ZalreRia.ElriNor {
+    /// <summary>
+    /// Screen asking for the charger to be connected; it has no code-behind logic.
+    /// </summary>
+    public class ConnectChargerView : UserControl {
+        public ConnectChargerView() {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Caliburn.Micro;
+
+namespace ZalreRia.ElriNor.ViewModels
+{
+    /// <summary>
+    /// Placeholder screen with no state of its own.
+    /// </summary>
+    class SpinnerViewModel : Screen
+    {
+        public SpinnerViewModel()
+        {
+        }
+    }
+}
