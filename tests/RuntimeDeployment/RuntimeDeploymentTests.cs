@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace ZalreRia.Tests.RuntimeDeployment
+{
+    public class RuntimeDeploymentTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "deploy-" + Guid.NewGuid().ToString("N"));
+
+        public RuntimeDeploymentTests()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "system"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
+        private void WriteManifest(string name, string packages)
+        {
+            Directory.CreateDirectory(Path.Combine(root, "manifests"));
+            File.WriteAllText(Path.Combine(root, "manifests", name), "<Manifest>" + packages + "</Manifest>");
+        }
+
+        // Sets what Initialize sets from a licence key; the key itself is always refused here.
+        private ZalreRia.RuntimeDeployment.RuntimeDeployment Entitled(params string[] configurations)
+        {
+            var deployment = new ZalreRia.RuntimeDeployment.RuntimeDeployment(root);
+            deployment.ConfigurationSet.LanguageCulture = "de-DE";
+            deployment.ConfigurationSet.Configurations.AddRange(configurations);
+            return deployment;
+        }
+
+        [Fact]
+        public void InitializeRefusesTheKeyAndSelectsNothing()
+        {
+            WriteManifest("m.xml", "<Package Name='A' />");
+            var deployment = new ZalreRia.RuntimeDeployment.RuntimeDeployment(root);
+
+            Assert.False(deployment.Initialize("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY", "SN123"));
+            Assert.Empty(deployment.ConfigurationSet.Packages);
+        }
+
+        [Fact]
+        public void GetPackagesSelectsOrdersAndTimesByConfigurationAndLanguage()
+        {
+            WriteManifest("a.xml",
+                "<Package Name='Both' Configuration='SR + EyeTracking' InstallOrder='5' />" +
+                "<Package Name='Partly' Configuration='SR+Missing' />" +
+                "<Package Name='NotSR' Configuration='!SR' NoCleanup='true' />" +
+                "<Package Name='NotOther' Configuration='!Other' RebootRequired='Yes' />");
+            WriteManifest("b.xml",
+                "<Package Name='German' Language='EN-us,De-De' InstallOrder='1' EstimatedTime='00:05:00' />" +
+                "<Package Name='NoGerman' Language='!de-DE' />" +
+                "<Package Name='NoFrench' Language='!fr-FR' InstallOrder='3' EstimatedTime='00:02:30' />" +
+                "<Package Name='OnlyEnglish' Language='en-US,!de-DE' />");
+            var deployment = Entitled("SR", "EyeTracking");
+
+            Assert.True(deployment.GetPackages());
+
+            var set = deployment.ConfigurationSet;
+            Assert.Equal(new[] { "German", "NoFrench", "Both", "NotOther" },
+                set.Packages.Select(p => (string)p.Attribute("Name")));
+            Assert.Equal(TimeSpan.FromSeconds(450), set.Estimate);
+            Assert.True(set.RebootRequired);
+            Assert.Equal(new[] { "NotSR" }, set.NoCleanup.Select(p => (string)p.Attribute("Name")));
+        }
+
+        [Fact]
+        public void GetPackagesFailsWithoutManifestsFolder()
+        {
+            Assert.False(Entitled().GetPackages());
+        }
+
+        [Fact]
+        public void BackupListHoldsDeployFoldersAndEachTaskRootedUnderPackages()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "autodep"));
+            WriteManifest("m.xml",
+                "<Package Name='App'><task Type='Install'><Executable>packages\\apps\\Vendor\\setup.msi</Executable></task>" +
+                "<task Type='Copy'><Source>packages\\drivers\\Pen\\pen.inf</Source></task></Package>" +
+                "<Package Name='Kept' Configuration='Missing' NoCleanup='true'><task Type='Uninstall'>" +
+                "<Executable>packages\\tools\\old.exe</Executable></task></Package>");
+            var deployment = Entitled();
+            Assert.True(deployment.GetPackages());
+
+            var list = deployment.BackupList;
+
+            var expected = new[] { "manifests", "system", "autodep", "packages/apps", "packages/drivers", "packages/tools" };
+            Assert.Equal(expected.Select(p => Path.Combine(root, p)), list.Keys);
+            Assert.Equal(Path.Combine(deployment.ConfigurationSet.BackupRoot, "Deploy", "packages/apps"),
+                list[Path.Combine(root, "packages/apps")]);
+        }
+    }
+}
