@@ -21,7 +21,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
             _context = SynchronizationContext.Current;                        
         }
 
-        public PowerBoardCallback Callback { get; set; }
+        public Proxy.PowerBoardCallback Callback { get; set; }
 
         void IInputListenerCallback.OnCustomCommandTriggered(Guid customCommandId)
         {
