@@ -1,9 +1,12 @@
 using System.Windows.Controls;
+
 namespace ZalreRia.ElriNor {
     /// <summary>
-    /// Screen shown for the autologon failure step; it has no code-behind logic.
+    /// Screen shown when automatic logon could not be set; it has no code-behind logic.
     /// </summary>
-    public class AutologonFailureView : UserControl {
-        public AutologonFailureView() { }
+    public partial class AutologonFailureView : UserControl {
+        public AutologonFailureView() {
+            InitializeComponent();
+        }
     }
 }

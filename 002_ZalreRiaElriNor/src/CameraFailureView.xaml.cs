@@ -1,9 +1,12 @@
 using System.Windows.Controls;
+
 namespace ZalreRia.ElriNor {
     /// <summary>
-    /// Screen shown for the camera failure step; it has no code-behind logic.
+    /// Screen shown when no camera is found; it has no code-behind logic.
     /// </summary>
-    public class CameraFailureView : UserControl {
-        public CameraFailureView() { }
+    public partial class CameraFailureView : UserControl {
+        public CameraFailureView() {
+            InitializeComponent();
+        }
     }
 }

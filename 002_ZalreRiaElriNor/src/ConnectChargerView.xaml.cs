@@ -4,8 +4,9 @@ namespace ZalreRia.ElriNor {
     /// <summary>
     /// Screen asking for the charger to be connected; it has no code-behind logic.
     /// </summary>
-    public class ConnectChargerView : UserControl {
+    public partial class ConnectChargerView : UserControl {
         public ConnectChargerView() {
+            InitializeComponent();
         }
     }
 }

@@ -1,9 +1,12 @@
 using System.Windows.Controls;
+
 namespace ZalreRia.ElriNor {
     /// <summary>
     /// Screen shown for the error step; it has no code-behind logic.
     /// </summary>
-    public class ErrorView : UserControl {
-        public ErrorView() { }
+    public partial class ErrorView : UserControl {
+        public ErrorView() {
+            InitializeComponent();
+        }
     }
 }

@@ -1,9 +1,12 @@
 using System.Windows.Controls;
+
 namespace ZalreRia.ElriNor {
     /// <summary>
-    /// Screen shown for the QR failover step; its layout and text come from the view's markup.
+    /// Screen shown when the keys did not validate; it has no code-behind logic.
     /// </summary>
-    public class QrFailoverView : UserControl {
-        public QrFailoverView() { }
+    public partial class QrFailoverView : UserControl {
+        public QrFailoverView() {
+            InitializeComponent();
+        }
     }
 }

@@ -1,9 +1,12 @@
 using System.Windows.Controls;
+
 namespace ZalreRia.ElriNor {
     /// <summary>
-    /// Screen shown for the safety decline step; it has no code-behind logic.
+    /// Screen shown after the safety information was declined; it has no code-behind logic.
     /// </summary>
-    public class SafetyDeclineView : UserControl {
-        public SafetyDeclineView() { }
+    public partial class SafetyDeclineView : UserControl {
+        public SafetyDeclineView() {
+            InitializeComponent();
+        }
     }
 }

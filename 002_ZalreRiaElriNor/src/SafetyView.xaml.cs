@@ -1,9 +1,12 @@
 using System.Windows.Controls;
+
 namespace ZalreRia.ElriNor {
     /// <summary>
-    /// Screen shown for the safety step; it has no code-behind logic.
+    /// Safety screen; it has no code-behind logic.
     /// </summary>
-    public class SafetyView : UserControl {
-        public SafetyView() { }
+    public partial class SafetyView : UserControl {
+        public SafetyView() {
+            InitializeComponent();
+        }
     }
 }

@@ -5,7 +5,7 @@ using System.Windows.Media.Imaging;
 using AForge.Video.DirectShow;
 using Caliburn.Micro;
 using ZXing;
-using ZalreRia.ElriNor.Helpers.BitmapUtil;
+using static ZalreRia.ElriNor.Helpers.BitmapUtil;
 using ZalreRia.ElriNor.Messages;
 using System.Windows;
 using AForge.Video;
@@ -268,7 +268,7 @@ namespace ZalreRia.ElriNor.ViewModels
                 {
                     if (MessageBox.Show(LocalizationProvider.GetLocalizedValue<string>("failoverMsg", "strings"), LocalizationProvider.GetLocalizedValue<string>("failoverCap", "strings"), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                     {
-                        _eventAggregator.PublishOnUIThread(new SimpleMessage("showKeysViewEvent"));
+                        _eventAggregator.PublishOnUIThread(new SimpleMessage("showKeyViewEvent"));
                     }
                     else
                     {

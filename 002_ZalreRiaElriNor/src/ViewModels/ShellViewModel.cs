@@ -1072,6 +1072,12 @@ namespace ZalreRia.ElriNor.ViewModels
             }
         }
 
+        protected override void OnDeactivate(bool close)
+        {
+            base.OnDeactivate(close);
+            if (close) Dispose();
+        }
+
         protected virtual void Dispose(bool disposing)
         {
             // reset the watchdog to monitor kiosk mode

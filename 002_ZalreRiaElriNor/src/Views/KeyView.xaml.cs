@@ -11,6 +11,7 @@ namespace ZalreRia.ElriNor.Views
     {
         public KeyView()
         {
+            InitializeComponent();
         }
 
         public void ProductKeyChanged(object sender, TextChangedEventArgs e)

@@ -20,6 +20,7 @@ namespace ZalreRia.ElriNor.Views
         TimeSpan fadeOut = new TimeSpan(0, 0, 0, 1, 500);
         public SlideShowView()
         {
+            InitializeComponent();
         }
 
         private void OnSlideTargetUpdated(object sender, DataTransferEventArgs args)
