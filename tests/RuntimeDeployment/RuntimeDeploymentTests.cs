@@ -5,6 +5,8 @@ using Xunit;
 
 namespace ZalreRia.Tests.RuntimeDeployment
 {
+    // GetPackages writes one validation file in the temp folder, so deployment tests run one at a time.
+    [Collection("Deployment")]
     public class RuntimeDeploymentTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "deploy-" + Guid.NewGuid().ToString("N"));

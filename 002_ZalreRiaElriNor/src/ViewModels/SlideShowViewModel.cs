@@ -193,7 +193,7 @@ namespace ZalreRia.ElriNor.ViewModels
                 }
             }
             // The entry text follows the image path after a ';', and the view splits it back out.
-            SlideSource = "pack://application:,,,./" + imagePath + slides[image] + ";" + slideString;
+            SlideSource = "pack://application:,,,/" + imagePath + slides[image] + ";" + slideString;
 
             if (loopSlide)
             {

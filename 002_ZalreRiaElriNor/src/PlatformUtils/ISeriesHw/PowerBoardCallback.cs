@@ -25,7 +25,7 @@ namespace ZalreRia.ElriNor.PlatformUtils.ISeriesHw
         /// The board reports headphones as enabled, and this raises that value as
         /// IsHeadphoneAttachedChanged.
         /// </summary>
-        protected override void OnIsHeadphoneEnabledChanged(bool isHeadphoneEnabled)
+        protected override void OnIsHeadphoneAttachedChanged(bool isHeadphoneEnabled)
         {
             InvokeHandler(IsHeadphoneAttachedChanged, isHeadphoneEnabled);
         }
