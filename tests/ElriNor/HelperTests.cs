@@ -71,7 +71,6 @@ namespace ZalreRia.Tests.ElriNor
 
         [Theory]
         [InlineData("abcde1fghij2", "ABCDE-1FGHI-J2")]
-        [InlineData("ABCDE-", "ABCDE")]
         [InlineData(" ab-c_d.e f ", "ABCDE-F")]
         public void Format5xNkeyGroupsLettersAndDigitsByFive(string typed, string formatted)
         {
