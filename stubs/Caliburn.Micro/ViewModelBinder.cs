@@ -111,8 +111,6 @@ namespace Caliburn.Micro
 
     public class ElementConvention
     {
-        public Type ElementType { get; set; }
-
         public Func<DependencyObject, DependencyProperty> GetBindableProperty { get; set; }
     }
 
@@ -135,13 +133,13 @@ namespace Caliburn.Micro
         {
             for (var type = elementType; type != null; type = type.BaseType)
             {
-                if (type == typeof(ButtonBase) && !typeof(ToggleButton).IsAssignableFrom(elementType))
+                if (type == typeof(ButtonBase))
                 {
                     return null;
                 }
                 if (Properties.TryGetValue(type, out var property))
                 {
-                    return new ElementConvention { ElementType = type, GetBindableProperty = element => property };
+                    return new ElementConvention { GetBindableProperty = element => property };
                 }
             }
             return null;
@@ -150,12 +148,6 @@ namespace Caliburn.Micro
 
     public class ActionExecutionContext
     {
-        public FrameworkElement Source { get; set; }
-
-        public object Target { get; set; }
-
-        public MethodInfo Method { get; set; }
-
         public EventArgs EventArgs { get; set; }
     }
 
@@ -221,7 +213,7 @@ namespace Caliburn.Micro
                 {
                     return;
                 }
-                var context = new ActionExecutionContext { Source = source, Target = target, Method = method, EventArgs = e };
+                var context = new ActionExecutionContext { EventArgs = e };
                 var arguments = parameters.Select(p =>
                     p == "$eventArgs" ? e :
                     p == "$executionContext" ? context :
