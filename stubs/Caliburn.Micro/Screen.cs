@@ -102,25 +102,29 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// A conducted screen asks its conductor to close it. A root screen closes its window, whose
-        /// closing deactivates it; one that has no window is deactivated and closed at once.
+        /// On the UI thread, whichever thread calls it: a conducted screen asks its conductor to
+        /// close it. A root screen closes its window, whose closing deactivates it; one that has no
+        /// window is deactivated and closed at once.
         /// </summary>
         public virtual void TryClose()
         {
-            if (Parent is IConductor conductor)
+            Execute.OnUIThread(() =>
             {
-                conductor.CloseItem(this);
-                return;
-            }
-            var close = view?.GetType().GetMethod("Close", Type.EmptyTypes);
-            if (close != null)
-            {
-                close.Invoke(view, null);
-            }
-            else
-            {
-                Deactivate(true);
-            }
+                if (Parent is IConductor conductor)
+                {
+                    conductor.CloseItem(this);
+                    return;
+                }
+                var close = view?.GetType().GetMethod("Close", Type.EmptyTypes);
+                if (close != null)
+                {
+                    close.Invoke(view, null);
+                }
+                else
+                {
+                    Deactivate(true);
+                }
+            });
         }
 
         protected virtual void OnActivate()

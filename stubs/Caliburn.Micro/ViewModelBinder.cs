@@ -188,7 +188,10 @@ namespace Caliburn.Micro
                 var eventInfo = element.GetType().GetEvent(eventName);
                 var action = new ActionMessage(element, match.Groups["method"].Value,
                     match.Groups["args"].Value.Split(',').Select(a => a.Trim()).Where(a => a.Length > 0).ToArray());
-                eventInfo.AddEventHandler(element, Delegate.CreateDelegate(eventInfo.EventHandlerType, action, nameof(ActionMessage.Invoke)));
+                // The MethodInfo overload binds Invoke(object, EventArgs) to any handler type whose event
+                // arguments derive from EventArgs, as KeyEventHandler and RoutedEventHandler do.
+                eventInfo.AddEventHandler(element, Delegate.CreateDelegate(eventInfo.EventHandlerType, action,
+                    typeof(ActionMessage).GetMethod(nameof(ActionMessage.Invoke))));
             }
         }
 

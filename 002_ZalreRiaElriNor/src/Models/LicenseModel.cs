@@ -20,6 +20,7 @@ namespace ZalreRia.ElriNor.Models
         public LicenseModel(string deployRoot)
         {
             DeviceType = ParseDeviceType(QueryFirst("SELECT Model FROM Win32_ComputerSystem", "Model"));
+            SerialNumber = QueryFirst("SELECT SerialNumber FROM Win32_BIOS", "SerialNumber");
         }
 
         public DeviceType DeviceType { get; set; }
@@ -39,7 +40,8 @@ namespace ZalreRia.ElriNor.Models
         }
 
         /// <summary>
-        /// Looks up the device id, the machine's serial number, in the background.
+        /// Looks up the device id, the machine's serial number, in the background when the
+        /// constructor found none.
         /// </summary>
         public void Init(object sender, DoWorkEventArgs e)
         {

@@ -22,7 +22,7 @@ namespace ZalreRia.ElriNor.PlatformUtils.ISeriesHw
         }
 
         /// <summary>
-        /// The board reports headphones as enabled, and this raises that value as
+        /// The board reports headphones as attached or not, and this raises that value as
         /// IsHeadphoneAttachedChanged.
         /// </summary>
         protected override void OnIsHeadphoneAttachedChanged(bool isHeadphoneEnabled)
