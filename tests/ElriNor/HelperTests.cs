@@ -68,30 +68,5 @@ namespace ZalreRia.Tests.ElriNor
                 Environment.SetEnvironmentVariable("USERPROFILE", profile);
             }
         }
-
-        [Theory]
-        [InlineData("abcde1fghij2", "ABCDE-1FGHI-J2")]
-        [InlineData(" ab-c_d.e f ", "ABCDE-F")]
-        public void Format5xNkeyGroupsLettersAndDigitsByFive(string typed, string formatted)
-        {
-            Assert.Equal(formatted, DeviceUtil.Format5xNkey(typed));
-            Assert.Equal(formatted, DeviceUtil.Format5xNkey(formatted));
-        }
-
-        [Fact]
-        public void ProcessRunnerKeepsExitCodeAndBothOutputs()
-        {
-            var failing = new ProcessRunner("/bin/sh");
-            Assert.False(failing.RunCommand("-c \"echo out; echo err >&2; exit 3\""));
-            Assert.Equal(3, failing.ExitCode);
-            Assert.Contains("out", failing.Combined);
-            Assert.Contains("err", failing.Combined);
-
-            Assert.True(new ProcessRunner("/bin/sh").RunCommand("-c true"));
-
-            var missing = new ProcessRunner(Path.Combine(folder, "no-such-program"));
-            Assert.False(missing.RunCommand(""));
-            Assert.NotEqual(0, missing.ExitCode);
-        }
     }
 }

@@ -17,7 +17,7 @@ namespace ZalreRia.Tests.ElriNor
             Directory.CreateDirectory(Path.Combine(root, "manifests"));
             Directory.CreateDirectory(Path.Combine(root, "packages", "tools", "docs"));
             File.WriteAllText(Path.Combine(root, "packages", "tools", "docs", "readme.txt"), "read me");
-            Script("ok.sh", "exit 0");
+            Script("record.sh", "echo \"$1\" >> '" + Path.Combine(root, "ran.txt") + "'");
             Script("fail.sh", "exit 3");
         }
 
@@ -47,13 +47,19 @@ namespace ZalreRia.Tests.ElriNor
             return "<task Type='Copy'><Source>packages/tools/docs</Source><Destination>" + Path.Combine(root, destination) + "</Destination></task>";
         }
 
+        private static string Record(string name)
+        {
+            return "<task Type='Install'><Executable>packages/tools/record.sh</Executable><Arguments>" + name + "</Arguments></task>";
+        }
+
         [Fact]
         public void RunsInstallAndCopyTasksInInstallOrder()
         {
             Assert.True(Run(
-                "<Package Name='Docs' InstallOrder='2'>" + Copy("out") + "</Package>" +
-                "<Package Name='Tool' InstallOrder='1'><task Type='Install'><Executable>packages/tools/ok.sh</Executable></task></Package>"));
+                "<Package Name='Docs' InstallOrder='2'>" + Copy("out") + Record("docs") + "</Package>" +
+                "<Package Name='Tool' InstallOrder='1'>" + Record("tool") + "</Package>"));
 
+            Assert.Equal(new[] { "tool", "docs" }, File.ReadAllLines(Path.Combine(root, "ran.txt")));
             Assert.Equal("read me", File.ReadAllText(Path.Combine(root, "out", "readme.txt")));
         }
 

@@ -43,25 +43,29 @@ namespace ZalreRia.Tests.ISeriesPlus
 
         private static readonly Guid Command = Guid.NewGuid();
 
-        private static object Sample(Type type)
+        // One of two values of each type, so an adapter that forwards a constant is caught.
+        private static object Sample(Type type, bool first)
         {
-            if (type == typeof(bool)) return true;
-            if (type == typeof(byte)) return (byte)7;
-            if (type == typeof(int)) return 3;
-            if (type == typeof(Guid)) return Command;
-            return SwitchTriggeredEventType.Up;
+            if (type == typeof(bool)) return first;
+            if (type == typeof(byte)) return first ? (byte)7 : (byte)200;
+            if (type == typeof(int)) return first ? 3 : 4;
+            if (type == typeof(Guid)) return first ? Command : Guid.Empty;
+            return first ? SwitchTriggeredEventType.Up : SwitchTriggeredEventType.Down;
         }
 
-        // Calls every notification of the service interface on the adapter, as WCF would, and
-        // returns what the recorder should see.
+        // Calls every notification of the service interface on the adapter twice, with each of the
+        // two values, as WCF would, and returns what the recorder should see.
         private static List<string> Notify(Type serviceInterface, object adapter)
         {
             var expected = new List<string>();
             foreach (var method in serviceInterface.GetMethods())
             {
-                var args = method.GetParameters().Select(p => Sample(p.ParameterType)).ToArray();
-                method.Invoke(adapter, args);
-                expected.Add(method.Name + "(" + string.Join(" ", args) + ")");
+                foreach (var first in new[] { true, false })
+                {
+                    var args = method.GetParameters().Select(p => Sample(p.ParameterType, first)).ToArray();
+                    method.Invoke(adapter, args);
+                    expected.Add(method.Name + "(" + string.Join(" ", args) + ")");
+                }
             }
             return expected;
         }

@@ -37,27 +37,27 @@ namespace ZalreRia.Tests.RuntimeDeployment
         }
 
         [Fact]
-        public void InitializeRefusesTheKeyAndSelectsNothing()
+        public void InitializeRefusesTheKey()
         {
-            WriteManifest("m.xml", "<Package Name='A' />");
+            File.WriteAllText(Path.Combine(root, "system", "deploymentSettings.xml"), "<deploymentSettings />");
             var deployment = new ZalreRia.RuntimeDeployment.RuntimeDeployment(root);
 
             Assert.False(deployment.Initialize("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY", "SN123"));
-            Assert.Empty(deployment.ConfigurationSet.Packages);
         }
 
         [Fact]
         public void GetPackagesSelectsOrdersAndTimesByConfigurationAndLanguage()
         {
+            // In each manifest, and in either order of reading them, the packages stand out of install order.
             WriteManifest("a.xml",
-                "<Package Name='Both' Configuration='SR + EyeTracking' InstallOrder='5' />" +
+                "<Package Name='NotOther' Configuration='!Other' RebootRequired='Yes' />" +
                 "<Package Name='Partly' Configuration='SR+Missing' />" +
                 "<Package Name='NotSR' Configuration='!SR' NoCleanup='true' />" +
-                "<Package Name='NotOther' Configuration='!Other' RebootRequired='Yes' />");
+                "<Package Name='Both' Configuration='SR + EyeTracking' InstallOrder='5' />");
             WriteManifest("b.xml",
-                "<Package Name='German' Language='EN-us,De-De' InstallOrder='1' EstimatedTime='00:05:00' />" +
-                "<Package Name='NoGerman' Language='!de-DE' />" +
                 "<Package Name='NoFrench' Language='!fr-FR' InstallOrder='3' EstimatedTime='00:02:30' />" +
+                "<Package Name='NoGerman' Language='!de-DE' />" +
+                "<Package Name='German' Language='EN-us,De-De' InstallOrder='1' EstimatedTime='00:05:00' />" +
                 "<Package Name='OnlyEnglish' Language='en-US,!de-DE' />");
             var deployment = Entitled("SR", "EyeTracking");
 

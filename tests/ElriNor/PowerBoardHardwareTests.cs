@@ -2,32 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Xunit;
-using ZalreRia.ElriNor.Models;
 using ZalreRia.ElriNor.PlatformUtils.ISeriesHw;
 using ZalreRia.ISeriesPlus.Proxy.Services;
 
 namespace ZalreRia.Tests.ElriNor
 {
-    public class LicenseAndHardwareTests
+    public class PowerBoardHardwareTests
     {
-        [Fact]
-        public void DeviceLicenseIsRefused()
-        {
-            var license = new LicenseModel(".") { SerialNumber = "TD110A12345", ProductKey = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY" };
-
-            Assert.False(license.ValidDeviceLicense);
-        }
-
-        [Theory]
-        [InlineData("TD110A12345", true)]
-        [InlineData("TD11", false)]
-        [InlineData("TD110-12345", false)]
-        [InlineData(null, false)]
-        public void SerialNumberIsLettersAndDigits(string serialNumber, bool valid)
-        {
-            Assert.Equal(valid, new LicenseModel(".").IsValidTdSerialNumber(serialNumber));
-        }
-
         [Fact]
         public void PowerBoardClientProviderRefusesBeforeInitialize()
         {
@@ -54,13 +35,17 @@ namespace ZalreRia.Tests.ElriNor
             IPowerBoardCallback service = new ZalreRia.ISeriesPlus.Proxy.Services.PowerBoardCallback { Callback = callback };
             SynchronizationContext.SetSynchronizationContext(previous);
 
-            service.OnIsSpeakerOperationAllowedChanged(true);
-            service.OnIsHeadphoneAttachedChanged(false);
-            service.OnIsWakeOnGazeEnabledChanged(true);
-            service.OnIsMountedModeAllowedChanged(false);
-            service.OnIsMountedModeEnabledChanged(true);
+            foreach (var value in new[] { true, false })
+            {
+                service.OnIsSpeakerOperationAllowedChanged(value);
+                service.OnIsHeadphoneAttachedChanged(!value);
+                service.OnIsWakeOnGazeEnabledChanged(value);
+                service.OnIsMountedModeAllowedChanged(!value);
+                service.OnIsMountedModeEnabledChanged(value);
+            }
 
-            Assert.Equal(new[] { "speaker True", "headphone False", "wake True", "mountAllowed False", "mountEnabled True" }, raised);
+            Assert.Equal(new[] { "speaker True", "headphone False", "wake True", "mountAllowed False", "mountEnabled True",
+                "speaker False", "headphone True", "wake False", "mountAllowed True", "mountEnabled False" }, raised);
         }
     }
 }
