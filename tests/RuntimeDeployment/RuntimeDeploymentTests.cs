@@ -39,6 +39,7 @@ namespace ZalreRia.Tests.RuntimeDeployment
         [Fact]
         public void InitializeRefusesTheKey()
         {
+            // With settings to read, only the licence check stops Initialize.
             File.WriteAllText(Path.Combine(root, "system", "deploymentSettings.xml"), "<deploymentSettings />");
             var deployment = new ZalreRia.RuntimeDeployment.RuntimeDeployment(root);
 
