@@ -33,7 +33,7 @@ namespace UwpLauncher
         [DllImport("LaunchApp.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "LaunchApp"), STAThread]
         public static extern HRESULT LaunchApp(string AUMID);
 
-        public enum HRESULT : long
+        public enum HRESULT : uint
         {
             S_FALSE = 0x0001,
             S_OK = 0x0000,

@@ -1,13 +1,13 @@
 /* Stand-in for the Windows app-activation DLL that UwpLauncher calls (LaunchApp.dll). It launches
  * nothing: it checks that the AUMID has the form PackageFamilyName!AppId, says on standard error
- * which AUMID it was asked to launch, and returns the HRESULT as UwpLauncher reads it. */
+ * which AUMID it was asked to launch, and returns a 32-bit HRESULT. */
 #include <stdint.h>
 #include <stdio.h>
 
-#define S_OK 0x00000000LL
-#define E_INVALIDARG 0x80070057LL
+#define S_OK 0x00000000U
+#define E_INVALIDARG 0x80070057U
 
-int64_t LaunchApp(const uint16_t *aumid)
+uint32_t LaunchApp(const uint16_t *aumid)
 {
     size_t length = 0, bang = 0, bangs = 0;
     if (aumid == NULL)
