@@ -29,8 +29,8 @@ namespace ZalreRia.RuntimeDeployment
         // backup list is generated on get (outside of Initialize, so that GenerateBackupList can be rerun later if needed)
         public Dictionary<string, string> BackupList
         {
-            // The list is rebuilt on every read and added to ConfigurationSet.BackupList, so
-            // GetPackages must have run first.
+            // The list is rebuilt in ConfigurationSet.BackupList on every read, so GetPackages
+            // must have run first.
             get
             {
                 GenerateBackupList();
@@ -494,7 +494,7 @@ namespace ZalreRia.RuntimeDeployment
             ConfigurationSet.Packages = ConfigurationSet.Packages.OrderBy(e => (int)e.Attribute("InstallOrder")).ToList<XElement>();
 
             logger.Info("Actual deployment estimated time: " + ConfigurationSet.Estimate.ToString());
-            logger.Info("Display deployment estimated time: " + ConfigurationSet.Estimate.Minutes.ToString());
+            logger.Info("Display deployment estimated time: " + ((int)ConfigurationSet.Estimate.TotalMinutes).ToString());
 
             return true;
         }
@@ -513,6 +513,7 @@ namespace ZalreRia.RuntimeDeployment
             // target and source lists are dictionaries, containing a tuple of file source and destination, which 
             // will be passed to the OptmizerSingle during the optimization process
 
+            ConfigurationSet.BackupList.Clear();
             ConfigurationSet.BackupList.Add(
                 Path.Combine(DeployRoot, @"manifests"),
                 Path.Combine(ConfigurationSet.BackupRoot, @"Deploy\manifests"));
@@ -603,8 +604,8 @@ namespace ZalreRia.RuntimeDeployment
             // Climb parent folders until the path ends in "packages". lastPath then holds the
             // folder directly below "packages". For example,
             // DeployRoot\packages\apps\Vendor\App\setup.msi ends with lastPath =
-            // DeployRoot\packages\apps. At a drive root GetParent returns null, so the resulting
-            // exception ends the loop.
+            // DeployRoot\packages\apps. A rooted path, or one that climbs to a drive root where
+            // GetParent returns null, throws here; it is logged and not backed up.
             while (!toBackup.ToLower().EndsWith(@"packages"))
             {
                 lastPath = toBackup;
@@ -615,7 +616,7 @@ namespace ZalreRia.RuntimeDeployment
                 catch
                 {
                     logger.Error(string.Format("Storage Optimizer: Error rooting backup path: {0} (hint: the path should begin with \"packages\\\"", path));
-                    break;
+                    return;
                 }
             }
 

@@ -86,10 +86,14 @@ namespace ZalreRia.Tests.RuntimeDeployment
                 "<Package Name='App'><task Type='Install'><Executable>packages\\apps\\Vendor\\setup.msi</Executable></task>" +
                 "<task Type='Copy'><Source>packages\\drivers\\Pen\\pen.inf</Source></task></Package>" +
                 "<Package Name='Kept' Configuration='Missing' NoCleanup='true'><task Type='Uninstall'>" +
-                "<Executable>packages\\tools\\old.exe</Executable></task></Package>");
+                "<Executable>packages\\tools\\old.exe</Executable></task></Package>" +
+                "<Package Name='Outside'><task Type='Install'><Executable>tools\\setup.exe</Executable></task>" +
+                "<task Type='Copy'><Source>" + Path.Combine(Path.GetTempPath(), "setup.exe") + "</Source></task></Package>");
             var deployment = Entitled();
             Assert.True(deployment.GetPackages());
 
+            // Read twice, as the list is made anew on each read; tasks outside packages are left out.
+            Assert.NotEmpty(deployment.BackupList);
             var list = deployment.BackupList;
 
             var expected = new[] { "manifests", "system", "autodep", "packages/apps", "packages/drivers", "packages/tools" };
