@@ -114,8 +114,9 @@ namespace ZalreRia.ISeriesPlus.Logging.EventViewer
         {
             // EventLogEntryType values are Error 1, Warning 2 and Information 4, so <= level keeps
             // the chosen level and everything more severe.
-            return _eventLog.RetrieveAllLogEntries().Cast<EventLogEntry>().Where(
-                           logEntry => logEntry.Source.Contains("Tobii") && logEntry.EntryType <= level).ToList();
+            // A log that cannot be read gives no entries.
+            return _eventLog.RetrieveAllLogEntries()?.Cast<EventLogEntry>().Where(
+                           logEntry => logEntry.Source.Contains("Tobii") && logEntry.EntryType <= level).ToList() ?? new List<EventLogEntry>();
         }
 
         private static string GetFormatLogEntry(string message, Exception exception)

@@ -69,6 +69,12 @@ namespace ZalreRia.Tests.ISeriesPlus
         }
 
         [Fact]
+        public void NoEntriesWhenTheLogCannotBeRead()
+        {
+            Assert.Empty(new EventViewerLog(new RecordingEventLog()).GetAllLogEntries(EventLogEntryType.Information));
+        }
+
+        [Fact]
         public void FacadeWritesToTheComponentsEventSource()
         {
             var text = "facade warning " + Guid.NewGuid();
