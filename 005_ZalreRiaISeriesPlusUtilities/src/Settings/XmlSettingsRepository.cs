@@ -49,23 +49,38 @@ namespace ZalreRia.ISeriesPlus.Utilities.Settings
 
         /// <summary>
         /// Creates the per-user folder on access. Returns an empty string when no user name is
-        /// available, which callers treat as "no local settings".
+        /// available or the folder cannot be made, which callers treat as "no local settings".
         /// </summary>
         private String LocalSettingsFilePath
         {
             get
             {
-                String userName = _userAccountHelper.GetNameOfLoggedOnUser();
-                if (!String.IsNullOrEmpty(userName))
+                try
                 {
-                    String appDir = Path.Combine(_settingsBasePath, userName);
-                    if (!Directory.Exists(appDir))
+                    String userName = _userAccountHelper.GetNameOfLoggedOnUser();
+                    if (!String.IsNullOrEmpty(userName))
                     {
-                        Directory.CreateDirectory(appDir);
+                        String appDir = Path.Combine(_settingsBasePath, userName);
+                        if (!Directory.Exists(appDir))
+                        {
+                            Directory.CreateDirectory(appDir);
+                        }
+                        return Path.Combine(appDir, SettingsFileName);
                     }
-                    return Path.Combine(appDir, SettingsFileName);
+                    else
+                    {
+                        return String.Empty;
+                    }
                 }
-                else
+                catch (UserAccountHelperException)
+                {
+                    return String.Empty;
+                }
+                catch (IOException)
+                {
+                    return String.Empty;
+                }
+                catch (UnauthorizedAccessException)
                 {
                     return String.Empty;
                 }
@@ -171,7 +186,7 @@ namespace ZalreRia.ISeriesPlus.Utilities.Settings
         {
             return WrapParsingOperationInReport(() =>
                 {
-                    using (MemoryStream ms = new MemoryStream(Encoding.ASCII.GetBytes(xml)))
+                    using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
                     {
                         return ReadSettingsFromXPathDocument(new XPathDocument(ms), settingsStore);
                     }
@@ -250,7 +265,7 @@ namespace ZalreRia.ISeriesPlus.Utilities.Settings
                 {
                     try
                     {
-                        String value = node.InnerXml;
+                        String value = node.Value;
                         Type type = setting.Type;
                         // Enums are parsed ignoring case, so "red" matches Red.
                         if (type.BaseType != null && type.BaseType.FullName.Equals("System.Enum"))
