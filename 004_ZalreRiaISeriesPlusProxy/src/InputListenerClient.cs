@@ -101,7 +101,7 @@ namespace ZalreRia.ISeriesPlus.Proxy
             return new NetNamedPipeBinding {
                 CloseTimeout = TimeSpan.FromMinutes(1d),
                 OpenTimeout = TimeSpan.FromMinutes(1d),
-                ReceiveTimeout = TimeSpan.Zero,
+                ReceiveTimeout = TimeSpan.MaxValue,
                 SendTimeout = TimeSpan.FromMinutes(1d),
                 TransactionFlow = false,
                 TransferMode = TransferMode.Buffered,
@@ -210,7 +210,8 @@ namespace ZalreRia.ISeriesPlus.Proxy
                 _inputListenerServiceCallback = new InputListenerCallback();
                 InstanceContext instanceContext = new InstanceContext(_inputListenerServiceCallback);
                 // A fresh proxy is built each attempt, because a faulted WCF channel cannot be
-                // reused.
+                // reused; the one being replaced is aborted, so its channel is not left open.
+                (_inputListenerService as ICommunicationObject)?.Abort();
                 _inputListenerService = new InputListenerServiceProxy(instanceContext, _binding, _endPointAddress);
                 try {
                     _inputListenerService.Ping();
@@ -221,12 +222,15 @@ namespace ZalreRia.ISeriesPlus.Proxy
                 }
             }
 
-            // The callback is restored only when a subscriber existed and the channel opened. With
+            // The callback is restored when a subscriber existed, and subscribed again when the
+            // channel opened; kept while it is not, a later reconnect subscribes it. With
             // subscribe false, the new callback stays null, so the next Callback assignment
             // subscribes.
-            if (subscribe && channelOpen && (null != callback)) {
+            if (subscribe && (null != callback)) {
                 _inputListenerServiceCallback.Callback = callback;
-                _inputListenerService.Subscribe();
+                if (channelOpen) {
+                    _inputListenerService.Subscribe();
+                }
             }
         }
     }

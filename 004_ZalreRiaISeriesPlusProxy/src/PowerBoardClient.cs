@@ -434,7 +434,7 @@ namespace ZalreRia.ISeriesPlus.Proxy
 
         public void ResetEyeTracker()
         {
-            ReconnectOnException(_powerBoardService.ResetEyeTracker);
+            ReconnectOnException(() => _powerBoardService.ResetEyeTracker());
         }
 
         /// <summary>
@@ -513,7 +513,7 @@ namespace ZalreRia.ISeriesPlus.Proxy
             {
                 CloseTimeout = TimeSpan.FromMinutes(1),
                 OpenTimeout = TimeSpan.FromMinutes(1),
-                ReceiveTimeout = TimeSpan.Zero,
+                ReceiveTimeout = TimeSpan.MaxValue,
                 SendTimeout = TimeSpan.FromMinutes(1),
                 TransactionFlow = false,
                 TransferMode = TransferMode.Buffered,
@@ -623,6 +623,8 @@ namespace ZalreRia.ISeriesPlus.Proxy
 
                 var callbackInstanceContext = new InstanceContext(_powerBoardServiceCallback);
 
+                // The proxy being replaced is aborted, so its channel is not left open.
+                (_powerBoardService as ICommunicationObject)?.Abort();
                 _powerBoardService = new PowerBoardServiceProxy(callbackInstanceContext, _binding, _endPointAddress);
 
                 try
@@ -637,14 +639,16 @@ namespace ZalreRia.ISeriesPlus.Proxy
             }
 
             // restore callback and subscribe
-            if (!subscribe || !connected || powerBoardCallback == null)
+            if (!subscribe || powerBoardCallback == null)
                 return;
 
-            // The new callback object starts empty, so the saved handler is copied across and
-            // Subscribe is repeated on the new proxy. This is skipped when subscribe is false, no
-            // attempt connected, or no handler was set.
+            // The new callback object starts empty, so the saved handler is copied across, also
+            // when no attempt connected so that a later reconnect subscribes it again, and
+            // Subscribe is repeated on the new proxy when one connected. This is skipped when
+            // subscribe is false or no handler was set.
             _powerBoardServiceCallback.Callback = powerBoardCallback;
-            _powerBoardService.Subscribe();
+            if (connected)
+                _powerBoardService.Subscribe();
         }
     }
 }

@@ -27,7 +27,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if(Callback != null)
             {
-                ContextPost(() => Callback.OnCustomCommandTriggered(customCommandId));
+                ContextPost(() => Callback?.OnCustomCommandTriggered(customCommandId));
             }
         }
 
@@ -35,7 +35,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(() => Callback.OnSwitchTriggered(id, eventType));
+                ContextPost(() => Callback?.OnSwitchTriggered(id, eventType));
             }
         }
 

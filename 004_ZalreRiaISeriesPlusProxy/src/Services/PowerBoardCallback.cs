@@ -32,7 +32,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(() => Callback.OnIsEyeTrackerEnabledChanged(isEyeTrackerEnabled));
+                ContextPost(() => Callback?.OnIsEyeTrackerEnabledChanged(isEyeTrackerEnabled));
             }
         }
 
@@ -40,7 +40,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(() => Callback.OnIsSpeakerOperationAllowedChanged(isSpeakerOperationAllowed));
+                ContextPost(() => Callback?.OnIsSpeakerOperationAllowedChanged(isSpeakerOperationAllowed));
             }
         }
 
@@ -48,7 +48,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(() => Callback.OnIsHeadphoneAttachedChanged(isHeadphoneAttached));
+                ContextPost(() => Callback?.OnIsHeadphoneAttachedChanged(isHeadphoneAttached));
             }
         }
 
@@ -56,7 +56,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsWakeOnGazeEnabledChanged(isEnabled));
+                ContextPost(()=> Callback?.OnIsWakeOnGazeEnabledChanged(isEnabled));
             }
         }
 
@@ -64,7 +64,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsMountedModeAllowedChanged(isMountedModeAllowed));
+                ContextPost(()=> Callback?.OnIsMountedModeAllowedChanged(isMountedModeAllowed));
             }
         }
 
@@ -72,7 +72,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsMountedModeEnabledChanged(isMountedModeEnabled));
+                ContextPost(()=> Callback?.OnIsMountedModeEnabledChanged(isMountedModeEnabled));
             }
         }
 
@@ -80,7 +80,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsFlightModeEnabledChanged(isEnabled));
+                ContextPost(()=> Callback?.OnIsFlightModeEnabledChanged(isEnabled));
             }
         }
 
@@ -88,7 +88,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsWlanEnabledChanged(wlanEnabled));
+                ContextPost(()=> Callback?.OnIsWlanEnabledChanged(wlanEnabled));
             }
         }
 
@@ -96,7 +96,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsBluetoothEnabledChanging());
+                ContextPost(()=> Callback?.OnIsBluetoothEnabledChanging());
             }
         }
 
@@ -104,7 +104,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsBluetoothEnabledChanged(bluetoothEnabled));
+                ContextPost(()=> Callback?.OnIsBluetoothEnabledChanged(bluetoothEnabled));
             }
         }
 
@@ -116,7 +116,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsEnvironmentControlEnabledChanged(environmentControlEnabled));
+                ContextPost(()=> Callback?.OnIsEnvironmentControlEnabledChanged(environmentControlEnabled));
             }
         }
 
@@ -124,7 +124,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnCriticalTemperature());
+                ContextPost(()=> Callback?.OnCriticalTemperature());
             }
         }
 
@@ -132,7 +132,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnLicenseChanged());
+                ContextPost(()=> Callback?.OnLicenseChanged());
             }
         }
 
@@ -140,7 +140,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnScreenBrightnessChanged(brightness));
+                ContextPost(()=> Callback?.OnScreenBrightnessChanged(brightness));
             }
         }
 
@@ -148,7 +148,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnDisplayRotationChanged(mode));
+                ContextPost(()=> Callback?.OnDisplayRotationChanged(mode));
             }
         }
 
@@ -156,7 +156,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsMicrophoneDspModeChanged(value));
+                ContextPost(()=> Callback?.OnIsMicrophoneDspModeChanged(value));
             }
         }
 
@@ -164,7 +164,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnIsDefaultAudioDetectionEnabledChanged(isJackDetectEnabled));
+                ContextPost(()=> Callback?.OnIsDefaultAudioDetectionEnabledChanged(isJackDetectEnabled));
             }
         }
 
@@ -172,7 +172,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnSaveSafetySettingsForFutureSessionsChanged(saveChanges));
+                ContextPost(()=> Callback?.OnSaveSafetySettingsForFutureSessionsChanged(saveChanges));
             }
         }
 
@@ -180,7 +180,7 @@ namespace ZalreRia.ISeriesPlus.Proxy.Services
         {
             if (Callback != null)
             {
-                ContextPost(()=> Callback.OnShowSafetyPageOnStartupChanged(showSafetyPage));
+                ContextPost(()=> Callback?.OnShowSafetyPageOnStartupChanged(showSafetyPage));
             }
         }
 
