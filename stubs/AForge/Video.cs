@@ -27,11 +27,6 @@ namespace AForge.Video
         }
 
         public string Description { get; }
-
-        public override string ToString()
-        {
-            return Description;
-        }
     }
 
     public delegate void VideoSourceErrorEventHandler(object sender, VideoSourceErrorEventArgs eventArgs);

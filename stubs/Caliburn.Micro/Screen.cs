@@ -141,7 +141,8 @@ namespace Caliburn.Micro
         public class Collection
         {
             /// <summary>
-            /// Conducts one active item at a time; activating another closes the one before.
+            /// Conducts one active item at a time; activating another deactivates the one before
+            /// without closing it, as Caliburn.Micro's does.
             /// </summary>
             public class OneActive : Screen, IConductor
             {
@@ -159,7 +160,7 @@ namespace Caliburn.Micro
                     {
                         return;
                     }
-                    (activeItem as IScreen)?.Deactivate(true);
+                    (activeItem as IScreen)?.Deactivate(false);
                     activeItem = item;
                     if (item is IScreen screen)
                     {

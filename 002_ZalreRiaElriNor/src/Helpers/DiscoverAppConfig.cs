@@ -39,11 +39,12 @@ namespace ZalreRia.ElriNor.Helpers
                 {
                     Directory.CreateDirectory(path);
                 }
-                // The file is overwritten rather than appended to. If Write throws, Close is
-                // skipped and the handle stays open until finalization.
-                var sw = new StreamWriter(Path.Combine(path, "device.json"), false, Encoding.UTF8);
-                sw.Write(jroot.ToString());
-                sw.Close();
+                // The file is overwritten rather than appended to. It is closed even if Write
+                // throws.
+                using (var sw = new StreamWriter(Path.Combine(path, "device.json"), false, Encoding.UTF8))
+                {
+                    sw.Write(jroot.ToString());
+                }
             }
             catch (Exception ex)
             {

@@ -312,8 +312,9 @@ namespace ZalreRia.ElriNor.Models
             {
                 var runner = new ProcessRunner("robocopy.exe");
                 // The whole backup root, including the Deploy copy, is copied onto the parent of
-                // the deploy root, with the trailing backslash trimmed.
-                var cmd = $"\"{_deployment.ConfigurationSet.BackupRoot}\" \"{Directory.GetParent(_deployment.DeployRoot).ToString().TrimEnd('\\')}\" *.* /e /np /r:0 /w:0 ";
+                // the deploy root. Its trailing backslash is trimmed and "\." added, so a drive
+                // root stays the root ("R:\.") and no backslash stands before the closing quote.
+                var cmd = $"\"{_deployment.ConfigurationSet.BackupRoot}\" \"{Directory.GetParent(_deployment.DeployRoot).ToString().TrimEnd('\\')}\\.\" *.* /e /np /r:0 /w:0 ";
                 runner.RunCommand(cmd);
                 Logger.Info(runner.Combined);
                 if (runner.ExitCode > 3)

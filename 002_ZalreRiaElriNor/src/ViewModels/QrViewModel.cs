@@ -123,6 +123,8 @@ namespace ZalreRia.ElriNor.ViewModels
             //background workers do work stuff
             ProcessFrame.WorkerReportsProgress = false;
             ProcessFrame.WorkerSupportsCancellation = false;
+            // Activation comes again after the key page, so the handler is hooked only once.
+            ProcessFrame.DoWork -= new System.ComponentModel.DoWorkEventHandler(ProcessFrame_DoWork);
             ProcessFrame.DoWork += new System.ComponentModel.DoWorkEventHandler(ProcessFrame_DoWork);
 
             //no cameras
@@ -219,17 +221,21 @@ namespace ZalreRia.ElriNor.ViewModels
 
         private void MyCaptureDevice_VideoSourceError(object sender, VideoSourceErrorEventArgs eventArgs) 
         {
-            MessageBox.Show(eventArgs.ToString());
+            MessageBox.Show(eventArgs.Description);
         }
 
         private void MyCaptureDevice_NewFrame(object sender, NewFrameEventArgs frameArgs) 
         {
             frameIndex++;
 
-            Application.Current.Dispatcher.Invoke(() =>
+            // The frame is converted here and handed on without waiting, as a camera switch may
+            // hold the UI thread in WaitForStop until this capture thread ends.
+            var frame = NativeMethods.LoadBitmap(frameArgs.Frame);
+            frame.Freeze();
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                CameraFrame = NativeMethods.LoadBitmap(frameArgs.Frame);
-            });
+                CameraFrame = frame;
+            }));
 
             // With frameSkip at 1 the counter reaches 2 on every second frame, so only every other
             // frame is decoded. All frames are still shown.
@@ -274,6 +280,7 @@ namespace ZalreRia.ElriNor.ViewModels
                     {
                         qrError = 0;
                         failover = 2 * failover;
+                        myCaptureDevice.Start();
                     }
                 });
             }
@@ -289,6 +296,10 @@ namespace ZalreRia.ElriNor.ViewModels
             {
                 qrError++;
                 return;
+            }
+            finally
+            {
+                readframe.Dispose();
             }
 
             //if we have a hit in the qr reader then try to extract the keys

@@ -502,9 +502,12 @@ namespace ZalreRia.ElriNor.ViewModels
         // may or may not be shut down when this completes
         private void Predeploy_tasksCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A failed predeploy task leaves no result to read, so initialization goes on.
             if (e.Error != null)
             {
                 Logger.Error(e.Error.ToString());
+                Init();
+                return;
             }
 
             if ((string)e.Result == "reboot")
@@ -704,7 +707,8 @@ namespace ZalreRia.ElriNor.ViewModels
 
         private void Worker_tasksCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if ((bool)e.Result == true)
+            // A task engine that threw leaves no result to read and counts as failed.
+            if (e.Error == null && (bool)e.Result == true)
             {
                 // display completion screen
                 ActivateItem(new CompletedViewModel(_eventAggregator, 15, deployment.ConfigurationSet.RebootRequired, SlideShowData));
@@ -739,7 +743,7 @@ namespace ZalreRia.ElriNor.ViewModels
             stopwatch.Stop();
 
             TimeSpan ts = stopwatch.Elapsed;
-            string elapsedTime = String.Format("{0:00}:{1:00}", ts.Minutes, ts.Seconds);
+            string elapsedTime = String.Format("{0:00}:{1:00}", (int)ts.TotalMinutes, ts.Seconds);
             Logger.Info(string.Format("Configuration Total END::ELAPSED_TIME: {0}", elapsedTime));
 
             // unmount the recovery volume so it leave in a clean state after updates
@@ -897,7 +901,7 @@ namespace ZalreRia.ElriNor.ViewModels
                         }
                         else
                         {
-                            File.AppendAllText(appSettingsFile, "Start on Logon=yes", Encoding.ASCII);
+                            File.AppendAllText(appSettingsFile, Environment.NewLine + "Start on Logon=yes", Encoding.ASCII);
                         }
                     }
                     else
@@ -1019,6 +1023,7 @@ namespace ZalreRia.ElriNor.ViewModels
             jbKeys.Append(e.Key.ToString().ToLower());
             if (jbKeys.ToString().Contains("pd2bu"))
             {
+                jbKeys.Clear();
                 bool dirty = false;
                 MessageBox.Show("Jailbreak! The device will now reboot if required");
 

@@ -25,7 +25,7 @@ namespace ZalreRia.ElriNor.ViewModels
 
         public SlideShowViewModel(TimeSpan estimate, ResourceSet slideRes)
         {
-            // The estimate slide is shown only when the estimate's minutes part is at least this
+            // The estimate slide is shown only when the estimate's whole minutes are at least this
             // value.
             estMinutesMinimum = 2;      // force configurator in 2 min waiting time
             _estimate = estimate;
@@ -67,6 +67,19 @@ namespace ZalreRia.ElriNor.ViewModels
             // gets the empty default.
             SlideShowInit();
             NextSlide();
+        }
+
+        protected override void OnActivate()
+        {
+            dispatcherTimer.Start();
+        }
+
+        protected override void OnDeactivate(bool close)
+        {
+            // A slideshow that is no longer shown stops turning slides until it is shown again.
+            dispatcherTimer.Stop();
+
+            base.OnDeactivate(close);
         }
 
         public string SlideSource
@@ -142,13 +155,13 @@ namespace ZalreRia.ElriNor.ViewModels
 
             //  Force setup time estimation if user waiting too long time, this screen
             //  will be showed only once at specified delay and subsequent times
-            if ((slideIndex > 0) && (_estimate.Minutes >= estMinutesMinimum) 
+            if ((slideIndex > 0) && ((int)_estimate.TotalMinutes >= estMinutesMinimum) 
                 && (estimateShown == false) 
                 && !String.IsNullOrEmpty(estimateString))
             {
-                // The estimate text may hold a {0} placeholder that is filled with the minutes
-                // part of the estimate; for 3 min 20 s it gets 3.
-                slideString = String.Format(estimateString, _estimate.Minutes);
+                // The estimate text may hold a {0} placeholder that is filled with the whole
+                // minutes of the estimate; for 3 min 20 s it gets 3, for 1 h 1 min 61.
+                slideString = String.Format(estimateString, (int)_estimate.TotalMinutes);
                 string[] ss = slideString.Split(';');
                 // Field layout is key;image;seconds;text..., so the second field picks the image
                 // and the third gives the display time in seconds.

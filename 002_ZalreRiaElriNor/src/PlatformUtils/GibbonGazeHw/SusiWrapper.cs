@@ -43,10 +43,10 @@ namespace ZalreRia.ElriNor.PlatformUtils.GibbonGazeHw
         public static extern UInt32 SusiBoardGetValue(UInt32 id, ref UInt32 value);
 
         /// <summary>
-        /// CharSet is Unicode, so the StringBuilder is marshalled as UTF-16 despite the A suffix;
+        /// The A entry point writes 8-bit characters, so the StringBuilder is marshalled as ANSI;
         /// bufLen is in and out.
         /// </summary>
-        [System.Runtime.InteropServices.DllImport(DllName,CharSet=System.Runtime.InteropServices.CharSet.Unicode)]
+        [System.Runtime.InteropServices.DllImport(DllName,CharSet=System.Runtime.InteropServices.CharSet.Ansi)]
         public static extern UInt32 SusiBoardGetStringA(UInt32 id, StringBuilder value, ref UInt32 bufLen);
 
         [System.Runtime.InteropServices.DllImport(DllName)]

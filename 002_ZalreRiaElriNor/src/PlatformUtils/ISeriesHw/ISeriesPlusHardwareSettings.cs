@@ -8,11 +8,14 @@ namespace ZalreRia.ElriNor.PlatformUtils.ISeriesHw
         {
             // Initialize must run before Client is touched, because every getter throws
             // InvalidOperationException until it has.
-            var powerBoardProvider = new PowerBoardClientProvider();
-            powerBoardProvider.Initialize();
+            // Disposing the provider closes the client's connection.
+            using (var powerBoardProvider = new PowerBoardClientProvider())
+            {
+                powerBoardProvider.Initialize();
 
-            powerBoardProvider.Client.IsSpeakerOperationAllowed = true;
-            powerBoardProvider.Client.IsMountedModeAllowed = true;
+                powerBoardProvider.Client.IsSpeakerOperationAllowed = true;
+                powerBoardProvider.Client.IsMountedModeAllowed = true;
+            }
         }
     }
 }
