@@ -266,7 +266,8 @@ namespace ZalreRia.ElriNor.ViewModels
 
             // Only decode exceptions raise qrError; a frame with no code returns null and is not
             // counted. With failover at 100, the prompt comes after the 101st failure. Cancel
-            // resets the count and doubles the limit, so 100 becomes 200, then 400.
+            // resets the count, doubles the limit, so 100 becomes 200, then 400, and starts the
+            // camera again.
             if (qrError > failover)
             {
                 myCaptureDevice.Stop();
