@@ -123,7 +123,7 @@ namespace ZalreRia.ElriNor.ViewModels
             //background workers do work stuff
             ProcessFrame.WorkerReportsProgress = false;
             ProcessFrame.WorkerSupportsCancellation = false;
-            // Activation comes again after the key page, so the handler is hooked only once.
+            // A screen can be activated more than once, so the handler is hooked only once.
             ProcessFrame.DoWork -= new System.ComponentModel.DoWorkEventHandler(ProcessFrame_DoWork);
             ProcessFrame.DoWork += new System.ComponentModel.DoWorkEventHandler(ProcessFrame_DoWork);
 
