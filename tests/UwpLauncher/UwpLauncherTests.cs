@@ -9,7 +9,7 @@ namespace ZalreRia.Tests.UwpLauncher
         // Runs the tool as a user would, with LaunchApp.dll beside it, and returns what it prints.
         private static string Launch(string aumid)
         {
-            var exe = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../001_UwpLauncher/bin/Debug/net48/UwpLauncher.exe");
+            var exe = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../../../../UwpLauncher/bin/Debug/net48/UwpLauncher.exe");
             var start = new ProcessStartInfo(exe, "\"" + aumid + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
             using (var process = Process.Start(start))
             {
