@@ -22,7 +22,7 @@ namespace ZalreRia.ElriNor
 
         public void LaunchSupport()
         {
-            _eventAggregator.PublishOnUIThread(new SimpleMessage("launchSupporEvent"));
+            _eventAggregator.PublishOnUIThread(new SimpleMessage("launchSupportEvent"));
         }
     }
 }

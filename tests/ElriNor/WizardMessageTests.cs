@@ -58,7 +58,7 @@ namespace ZalreRia.Tests.ElriNor
             yield return new object[] { (Func<IEventAggregator, object>)(e => new AutologonFailureViewModel(e)), "Ok", "autologonFailureOkEvent" };
             yield return new object[] { (Func<IEventAggregator, object>)(e => new ConnectChargerViewModel(e)), "Ok", "connectChargerOkEvent" };
             yield return new object[] { error, "CloseAndShutdown", "closeAndShutdownEvent" };
-            yield return new object[] { error, "LaunchSupport", "launchSupporEvent" };
+            yield return new object[] { error, "LaunchSupport", "launchSupportEvent" };
         }
 
         [Theory]

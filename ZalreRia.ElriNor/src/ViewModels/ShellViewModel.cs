@@ -104,8 +104,8 @@ namespace ZalreRia.ElriNor.ViewModels
                         WorkerReportsProgress = false,
                         WorkerSupportsCancellation = false
                     };
-                    isservice.DoWork += ISereisSystemServiceRunner_runTasks;
-                    isservice.RunWorkerCompleted += ISereisSystemServiceRunner_tasksCompleted;
+                    isservice.DoWork += ISeriesSystemServiceRunner_runTasks;
+                    isservice.RunWorkerCompleted += ISeriesSystemServiceRunner_tasksCompleted;
                     isservice.RunWorkerAsync();
                 }
             }
@@ -367,13 +367,13 @@ namespace ZalreRia.ElriNor.ViewModels
             }
         }
 
-        #region ISereisSystemServiceRunner_runTasks - optionally start iSeries system service
-        private void ISereisSystemServiceRunner_runTasks(object sender, DoWorkEventArgs e)
+        #region ISeriesSystemServiceRunner_runTasks - optionally start iSeries system service
+        private void ISeriesSystemServiceRunner_runTasks(object sender, DoWorkEventArgs e)
         {
-            e.Result = StartISereisSystemService;
+            e.Result = StartISeriesSystemService;
         }
 
-        private bool StartISereisSystemService
+        private bool StartISeriesSystemService
         {
             get
             {
@@ -396,14 +396,14 @@ namespace ZalreRia.ElriNor.ViewModels
         }
 
 
-        private void ISereisSystemServiceRunner_tasksCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void ISeriesSystemServiceRunner_tasksCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (!(bool)e.Result)
             {
                 Logger.Error("startISeriesSystemService returned Error!");
             }
         }
-        #endregion ISereisSystemServiceRunner_runTasks optionally start iSeries system service
+        #endregion ISeriesSystemServiceRunner_runTasks optionally start iSeries system service
 
         public void Mounter_runTasks(object sender, DoWorkEventArgs e)
         {
@@ -581,7 +581,7 @@ namespace ZalreRia.ElriNor.ViewModels
                 case "connectChargerOkEvent":
                     StartTaskRunner();
                     break;
-                case "launchSupporEvent":
+                case "launchSupportEvent":
                     LaunchSupport();
                     break;
                 case "closeAndShutdownEvent":
