@@ -183,7 +183,7 @@ namespace ZalreRia.ElriNor.ViewModels
             // resources for verbose languages, some styles are language dependent
             if (new List<string> { "de", "nl", "fr" }.Contains(Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName))
             {
-                var uri = new Uri($"pack://application:,,,/Resources/{"CommonStyle.verbose"}.xaml",
+                var uri = new Uri("pack://application:,,,/Resources/CommonStyle.verbose.xaml",
                     UriKind.RelativeOrAbsolute);
                 Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = uri });
             }
@@ -191,7 +191,7 @@ namespace ZalreRia.ElriNor.ViewModels
             // zh resources
             if (Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName == "zh")
             {
-                var uri = new Uri($"pack://application:,,,/Resources/{"CommonStyle.zh"}.xaml",
+                var uri = new Uri("pack://application:,,,/Resources/CommonStyle.zh.xaml",
                     UriKind.RelativeOrAbsolute);
                 Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = uri });
             }
@@ -257,7 +257,7 @@ namespace ZalreRia.ElriNor.ViewModels
 
                     if (Enum.TryParse(automationData.DeviceType, out DeviceType deviceType))
                     {
-                        licenseModel.DeviceType = (DeviceType)Enum.Parse(typeof(DeviceType), automationData.DeviceType);
+                        licenseModel.DeviceType = deviceType;
 
                         Logger.Info("Using automationData.DeviceType: {0}", automationData.DeviceType);
                     }

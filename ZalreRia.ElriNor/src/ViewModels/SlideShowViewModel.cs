@@ -32,7 +32,7 @@ namespace ZalreRia.ElriNor.ViewModels
             rd = slideRes;
             // fill some read resources
             imagePath = rd.GetString("SlidesImagePath");
-            var d = new DirectoryInfo(@imagePath); 
+            var d = new DirectoryInfo(imagePath); 
             // Slide images are picked by position in this file list, so the numbers in slide
             // entries must match the order of the files in the folder.
             slides = d.GetFiles("*.*");
@@ -192,7 +192,6 @@ namespace ZalreRia.ElriNor.ViewModels
                 {
                     // The matching entry's second field is not used here; the loop index itself
                     // picks the image.
-                    slideString = slideStrings[slideIndex].ToString();
                     string[] ss = slideString.Split(';');
                     nextInterval = Convert.ToInt32(ss[2]);
                     image = slideIndex;     // this is image number
