@@ -322,7 +322,7 @@ namespace ZalreRia.RuntimeDeployment
 
             var manifests = Directory.GetFiles(Path.Combine(DeployRoot, "manifests"));
 
-            var validationDocument = new XElement(new XElement("PackageGroup", new XAttribute("Name", "Validation Packages")));
+            var validationDocument = new XElement("PackageGroup", new XAttribute("Name", "Validation Packages"));
 
             foreach (var m in manifests)
             {
@@ -362,7 +362,7 @@ namespace ZalreRia.RuntimeDeployment
                             {
                                 // Configurations are joined with "+" and all of them are required.
                                 // A package without the attribute is treated as "any".
-                                configurations = p.Attributes("Configuration").First().Value.ToString().Split('+');
+                                configurations = p.Attributes("Configuration").First().Value.Split('+');
                             }
 
                             // language support has two new attributes, "Language" and "Exclude".  "Language" is an string, corresponding to 
@@ -401,7 +401,7 @@ namespace ZalreRia.RuntimeDeployment
                                 }
                             }
                             var includedLanguages = new List<string>(); var excludedLanguages = new List<string>();
-                            foreach (string p_l in new List<string>(packageLanguage.Split(',')))
+                            foreach (string p_l in packageLanguage.Split(','))
                             {
                                 if (p_l.StartsWith("!"))
                                 {
